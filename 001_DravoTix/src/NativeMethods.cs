@@ -156,6 +156,8 @@ namespace DravoTix
         #endregion
 
         public const string DEF_TITLE = "DravoTix Application";
+        public const uint MB_OK = 0x00000000;
+        public const uint MB_ICONERROR = 0x00000010;
 
         /// <summary>
         /// Получить хендл окна по его классу и имени
@@ -233,16 +235,15 @@ namespace DravoTix
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
                 try
                 {
-                    // Encoding.Unicode.GetBytes adds no terminating zero; the string is passed as
-                    // raw UTF-16 bytes.
-                    return SetConsoleTitle_PPC(System.Text.Encoding.Unicode.GetBytes(lpConsoleTitle));
+                    // The string is passed as raw UTF-16 bytes with a terminating zero.
+                    return SetConsoleTitle_PPC(System.Text.Encoding.Unicode.GetBytes(lpConsoleTitle + "\0"));
                 }
                 catch (Exception e)
                 {
                     TApplication.ErrorMessage(e);
                     return false;
                 }
-            else return SetConsoleTitle_PC(System.Text.Encoding.Unicode.GetBytes(lpConsoleTitle));
+            else return SetConsoleTitle_PC(System.Text.Encoding.Unicode.GetBytes(lpConsoleTitle + "\0"));
         }
 
         /// <summary>

@@ -224,7 +224,7 @@ namespace DravoTix
         {
             if (re.Length > 7 && re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/')
             {
-                re = re.Remove(0, 8);
+                re = re.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8);
             }
 
             ap_fullpath = re;          //TApplication
@@ -496,8 +496,8 @@ namespace DravoTix
             string re = Assembly.GetExecutingAssembly().GetName().CodeBase;
 
             int pos = re.LastIndexOf("\\");
-            if (pos == -1) { pos = re.LastIndexOf("/"); if (pos == -1) return "/"; else { re = re.Substring(0, pos) + "/"; if (re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/') { re = re.Remove(0, 8); }; return re; } }
-            else { re = re.Substring(0, pos) + "\\"; if (re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/') { re = re.Remove(0, 8); }; return re; }
+            if (pos == -1) { pos = re.LastIndexOf("/"); if (pos == -1) return "/"; else { re = re.Substring(0, pos) + "/"; if (re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/') { re = re.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); }; return re; } }
+            else { re = re.Substring(0, pos) + "\\"; if (re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/') { re = re.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); }; return re; }
         }
     }
 

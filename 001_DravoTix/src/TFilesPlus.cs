@@ -289,12 +289,12 @@ namespace DravoTix
                 pos = filename.LastIndexOf("/"); if (pos == -1) return "/";
                 else
                 {
-                    filename = filename.Substring(0, pos) + "/"; if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, 8); }; return filename;
+                    filename = filename.Substring(0, pos) + "/"; if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); }; return filename;
                 }
             }
             else
             {
-                filename = filename.Substring(0, pos) + "\\"; if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, 8); }; return filename;
+                filename = filename.Substring(0, pos) + "\\"; if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); }; return filename;
             }
         }
         public static string ExtractFileName(string filename)
@@ -337,7 +337,7 @@ namespace DravoTix
                 {
                     nif.Name = filename.Substring(pos + 1, filename.Length - pos - 1);
                     filename = filename.Substring(0, pos) + "/";
-                    if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, 8); };
+                    if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); };
                     nif.Path = filename;
                 }
             }
@@ -345,7 +345,7 @@ namespace DravoTix
             {
                 nif.Name = filename.Substring(pos + 1, filename.Length - pos - 1);
                 filename = filename.Substring(0, pos) + "\\";
-                if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, 8); };
+                if (filename.Length > 7 && filename[0] == 'f' && filename[1] == 'i' && filename[2] == 'l' && filename[3] == 'e' && filename[4] == ':' && filename[5] == '/' && filename[6] == '/' && filename[7] == '/') { filename = filename.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); };
                 nif.Path = filename;
             }
             filename = nif.Name;
@@ -384,7 +384,7 @@ namespace DravoTix
         private static string appath()
         {
             string re = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-            if (re.Length > 7 && re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/') { re = re.Remove(0, 8); };
+            if (re.Length > 7 && re[0] == 'f' && re[1] == 'i' && re[2] == 'l' && re[3] == 'e' && re[4] == ':' && re[5] == '/' && re[6] == '/' && re[7] == '/') { re = re.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8); };
             exename = re;
             int pos = re.LastIndexOf("\\");
             if (pos == -1) { pos = re.LastIndexOf("/"); if (pos == -1) return "/"; else { re = re.Substring(0, pos) + "/"; return re; } }

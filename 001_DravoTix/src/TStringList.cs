@@ -362,13 +362,13 @@ namespace DravoTix {
 		else {
 		    str = str.Substring(0, nomer) + "/";
 		    if(str[0]=='f' && str[1]=='i' && str[2]=='l' && str[3]=='e' && str[4]==':' && str[5]=='/' && str[6]=='/' && str[7]=='/')
-			str = str.Remove(0,8);
+			str = str.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8);
 	    	    return str;
 		}
 	    }else {
 		str = str.Substring(0, nomer) + "\\";
 		if(str[0]=='f' && str[1]=='i' && str[2]=='l' && str[3]=='e' && str[4]==':' && str[5]=='/' && str[6]=='/' && str[7]=='/')
-		    str = str.Remove(0,8);
+		    str = str.Remove(0, Environment.OSVersion.Platform == PlatformID.Unix ? 7 : 8);
 		return str;
 	    }
 	}

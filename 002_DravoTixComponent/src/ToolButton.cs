@@ -35,6 +35,20 @@ namespace DravoTix.Component
 		private int sz;
 		private EventArgs e;
 		#endregion
+
+		/// <summary>
+		/// Makes the brushes and pens, then an E16 button around a blank picture.
+		/// </summary>
+		public ToolButton()
+		{
+			e=new EventArgs();
+			backcol=new SolidBrush(SystemColors.Control);
+			border_pen=new Pen(Color.Black);
+			border_pen2=new Pen(SystemColors.ControlDark);
+			back_pen=new Pen(SystemColors.Control);
+			size=ToolButtonSize.E16;
+			ButtonResize(true);
+		}
 		#region Special function
 
 		private void ButtonResize()
@@ -55,6 +69,7 @@ namespace DravoTix.Component
 				// The icon is 5 pixels smaller than the button, which leaves room for the border
 				// and the one-pixel shift when pressed; for E16 (21) that is 16.
 				pic_size=(int)size-5;
+				image_rect=new Rectangle(0,0,pic_size,pic_size);
 
 				if(clear)
 				{

@@ -49,7 +49,7 @@ namespace PocketDC
 		private MenuItem menuItem18;
 		private MenuItem menuItem19;
 
-		private DravoTix.Component.ToolButtonSize currentToolBarSize = DravoTix.Component.ToolButtonSize.Size21;
+		private DravoTix.Component.ToolButtonSize currentToolBarSize = DravoTix.Component.ToolButtonSize.E16;
 
 		internal Font globalfont	= new Font("Tahoma", 8, FontStyle.Regular);
 		internal Font globalbfont	= new Font("Tahoma", 10, FontStyle.Regular);
@@ -158,7 +158,7 @@ namespace PocketDC
 			this.Size = new Size(Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height);
 			if (Size.Width > 320 && Size.Height > 320)
 			{
-				currentToolBarSize = DravoTix.Component.ToolButtonSize.Size37;
+				currentToolBarSize = DravoTix.Component.ToolButtonSize.E32;
             }
 
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PDCForm));
