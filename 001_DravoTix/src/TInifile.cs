@@ -122,6 +122,8 @@ namespace DravoTix {
 
         private void LoadValues(bool isStream, System.IO.Stream fstr) {
             cur_sect = 0;
+            // A reload starts every section slot empty again.
+            for (int j = 0; j < sect.Length; j++) sect[j].max = 0;
             list.Clear();
             byte res;
             if (!isStream) res = list.LoadFromFile(FFileName);
@@ -616,7 +618,7 @@ namespace DravoTix {
                 return false;
             }
             if (SectionExists(Section, ref section_nom)) {
-                int num_lines = (sect[section_nom].ident[sect[section_nom].max - 1].line - sect[section_nom].line)-1;
+                int num_lines = (sect[section_nom].ident[sect[section_nom].max - 1].line - sect[section_nom].line)+1;
                 slist.Delete(sect[section_nom].line, num_lines);
                 // The rebuilt table holds exactly cur_sect - 1 slots, so spare capacity is
                 // dropped.

@@ -52,6 +52,9 @@ namespace PocketDC
 			{
 				splashThread = new Thread(new ThreadStart(StartSplash));
 				splashThread.Start();
+				// The main form is built only once the splash has loaded, so the two threads do
+				// not draw text at once.
+				loaded.WaitOne(5000, false);
 			}
 		}
 
@@ -130,8 +133,10 @@ namespace PocketDC
 			g.Clip = new Region (splashRegion);
 
 			Draw();
+			loaded.Set();
 		}
 
+		private static ManualResetEvent loaded = new ManualResetEvent(false);
 		private System.Drawing.Bitmap bmpSplash;
 		private System.Drawing.Graphics g;
 		

@@ -88,7 +88,7 @@ namespace DravoTix.Resources
                     while ((tekstr = sr.ReadLine()) != null)
                         array.Add(tekstr);
                     s.Close();
-                    ret = (string[])array.ToArray(ret.GetType());
+                    ret = (string[])array.ToArray(typeof(string));
                 }
                 catch { }
             }
