@@ -56,6 +56,49 @@ namespace DravoTix.Tests
 			typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty });
 		}
 
+		/// <summary>
+		/// Presses a key in a control as the keyboard does.
+		/// </summary>
+		public static void Key(Control c, Keys key)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { new KeyEventArgs(key) });
+		}
+
+		/// <summary>
+		/// Runs the action on the window's thread and closes the message box it shows; gives the
+		/// box's text.
+		/// </summary>
+		public static string CloseNextBox(Control owner, ThreadStart action)
+		{
+			string text = null;
+			bool done = false;
+			MethodInvoker close = delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.GetType().Name == "MessageBoxForm" && text == null)
+					{
+						text = (string)Field(f, "msgbox_text");
+						f.Close();
+						return;
+					}
+			};
+			// The box runs its own message loop, which takes messages posted from another thread.
+			Thread t = new Thread(delegate()
+			{
+				while (!done && text == null)
+				{
+					Thread.Sleep(100);
+					try { owner.BeginInvoke(close); }
+					catch (InvalidOperationException) { }
+				}
+			});
+			t.Start();
+			try { action(); }
+			finally { done = true; }
+			t.Join();
+			return text;
+		}
+
 		[DllImport("libc")]
 		private static extern int dup(int fd);
 		[DllImport("libc")]

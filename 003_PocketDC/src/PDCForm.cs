@@ -527,6 +527,8 @@ namespace PocketDC
 			try
 			{
 				System.Diagnostics.ProcessStartInfo pi = new System.Diagnostics.ProcessStartInfo(TApplication.ExePath + "ChangeLog.htm", "");
+				// Mono cannot shell-open a document on Unix; the desktop's opener does it there.
+				if (Environment.OSVersion.Platform == PlatformID.Unix) pi = new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + TApplication.ExePath + "ChangeLog.htm\"");
 				pi.UseShellExecute = true;
 				pi.Verb = "open";
 				System.Diagnostics.Process.Start(pi);
@@ -664,7 +666,9 @@ namespace PocketDC
 					// match, so a message from that user opens a new tab.
 					if (tabs.Controls[i].Text == vUser + " - Online")
 					{
-						PT = (PrivateTab)(privatemes[int.Parse(tabs.Controls[i].Name)]);
+						// A page's Name is its tab index, so the tab is found by its page.
+						PT = null;
+						foreach (PrivateTab p in privatemes) if (p.Page == tabs.Controls[i]) PT = p;
 						te.Text = "<" + vUser + "> " + vText;
 						PT.OnChat(null, te);
 						return;

@@ -124,9 +124,7 @@ namespace PocketDC
             // that locks the same object.
             lock (form)
             {
-                // The tab's Name must hold an integer index into form.privatemes, or int.Parse
-                // throws before the page is removed.
-                form.privatemes.RemoveAt(int.Parse(tabPage1.Name));
+                form.privatemes.Remove(this);
                 form.RemovePage(tabPage1);
             }
         }
