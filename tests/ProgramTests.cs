@@ -266,8 +266,7 @@ namespace DravoTix.Tests
 		public void P6_PrivateMessagesOpenReuseAndFollowTheUser()
 		{
 			Open();
-			form.set.UserSettings.Nick = "alice";
-			ConnectAs("");
+			ConnectAs("alice");
 			Probe bob = Join("bob");
 			bob.Client.MessagePM("alice", "hi there");
 			Assert.True(Helpers.WaitFor(delegate { return Tab("bob - Online") != null && form.privatemes.Count == 1; }));

@@ -106,9 +106,9 @@ namespace PocketDC
                 ctext("Error! User is offline.");
             else
             {
-                // Sends first, then echoes locally under the nick from UserSettings.
+                // Sends first, then echoes locally under the nick used on the hub.
                 form.client.MessagePM(userpm, textBox1.Text);
-                ctext("<" + form.set.UserSettings.Nick + "> " + textBox1.Text);
+                ctext("<" + (form.client.HubSettings.Nick != "" ? form.client.HubSettings.Nick : form.set.UserSettings.Nick) + "> " + textBox1.Text);
             }
             textBox1.Text = "";
         }
