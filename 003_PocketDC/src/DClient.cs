@@ -52,6 +52,10 @@ namespace DravoTix.PocketDC
 		public ConnectionState State { get { return state; } }
 		public string HubName { get { return hubname; } }
 		public string HubTopic { get { return hubtopic; } }
+		/// <summary>
+		/// The nick used on the hub: HubSettings.Nick, or UserSettings.Nick when that is empty.
+		/// </summary>
+		public string Nick { get { return mynick; } }
 
 		/// <summary>
 		/// Total share of all users, written as ExtendedUserInfo.Share is.

@@ -108,7 +108,7 @@ namespace PocketDC
             {
                 // Sends first, then echoes locally under the nick used on the hub.
                 form.client.MessagePM(userpm, textBox1.Text);
-                ctext("<" + (form.client.HubSettings.Nick != "" ? form.client.HubSettings.Nick : form.set.UserSettings.Nick) + "> " + textBox1.Text);
+                ctext("<" + form.client.Nick + "> " + textBox1.Text);
             }
             textBox1.Text = "";
         }
