@@ -56,8 +56,9 @@ namespace DravoTix.Tests
 		public void IniFile_DeletesKeysAndSectionsAndReformats()
 		{
 			string file = Helpers.TempDir() + "c.ini";
-			File.WriteAllLines(file, new string[] { "[A]", "a1 = 1", "a2=2", "", "[B]", "b1=3", "b2=4", "", "[C]", "c1=5" });
+			File.WriteAllLines(file, new string[] { "[E]", "[A]", "a1 = 1", "a2=2", "", "[B]", "b1=3", "b2=4", "", "[C]", "c1=5" });
 			TInifile ini = new TInifile(file);
+			Assert.True(ini.EraseSection("E"));
 			Assert.True(ini.DeleteKey("A", "a1"));
 			Assert.False(ini.DeleteKey("A", "nothing"));
 			Assert.True(ini.EraseSection("B"));
@@ -81,6 +82,11 @@ namespace DravoTix.Tests
 			File.WriteAllLines(file, new string[] { "[S]", "k=two" });
 			File.SetLastWriteTime(file, DateTime.Now.AddMinutes(1));
 			Assert.Equal("two", ini.ReadString("S", "k", ""));
+			// Reloaded once: what is written after the reload stays.
+			ini.WriteString("S", "a", "1");
+			ini.WriteString("S", "b", "2");
+			Assert.Equal("1", ini.ReadString("S", "a", ""));
+			Assert.Equal("2", ini.ReadString("S", "b", ""));
 		}
 
 		#endregion
@@ -124,6 +130,14 @@ namespace DravoTix.Tests
 			Assert.Equal(51, list.Length);
 			Assert.Equal("199", list[0]);
 			Assert.False(list.Delete(60, 1));
+
+			// Deleting a line that is not the last, then growing past the buffer.
+			TStringList small = new TStringList();
+			for (int i = 0; i < 5; i++) small.Add(i);
+			Assert.True(small.Delete(0));
+			for (int i = 0; i < 150; i++) small.Add(i);
+			Assert.Equal(154, small.Length);
+			Assert.Equal("149", small[153]);
 		}
 
 		[Fact]
@@ -293,6 +307,10 @@ namespace DravoTix.Tests
 			PluginsManager again = new PluginsManager(dir, "Tests.dll", typeof(TErrorList));
 			again.LoadAll();
 			Assert.True(again["SamplePlugin"].Enable);
+			// A loop over the manager leaves the plugins loaded.
+			int seen = 0;
+			foreach (PluginsManager.RPlugin p in again) seen++;
+			Assert.Equal(1, seen);
 			Assert.True(again.UnLoad("Tests.dll"));
 			Assert.Equal(0, again.Length);
 		}

@@ -205,12 +205,12 @@ namespace DravoTix
 		#region IEnumerable Members
 
 		/// <summary>
-		/// The manager is its own enumerator, so two loops over it at once share one position, and
-		/// GetEnumerator does not reset it; call Reset before iterating again.
+		/// A loop gets the list's own enumerator, since foreach disposes an enumerator that is
+		/// IDisposable, and disposing the manager unloads every plugin.
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
-			return this;
+			return this.Plugins.GetEnumerator();
 		}
 
 		#endregion

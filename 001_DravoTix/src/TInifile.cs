@@ -300,6 +300,7 @@ namespace DravoTix {
                 // replaced by the file's content.
                 if (flp.IsFileModify(FFileName)) {
                     LoadValues();
+                    flp.ResetFileModify(FFileName);
                 }
             }
         }
@@ -618,7 +619,9 @@ namespace DravoTix {
                 return false;
             }
             if (SectionExists(Section, ref section_nom)) {
-                int num_lines = (sect[section_nom].ident[sect[section_nom].max - 1].line - sect[section_nom].line)+1;
+                // A section with no entries has only its header line.
+                int num_lines = 1;
+                if (sect[section_nom].max > 0) num_lines = (sect[section_nom].ident[sect[section_nom].max - 1].line - sect[section_nom].line)+1;
                 slist.Delete(sect[section_nom].line, num_lines);
                 // The rebuilt table holds exactly cur_sect - 1 slots, so spare capacity is
                 // dropped.

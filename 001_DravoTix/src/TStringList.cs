@@ -222,12 +222,12 @@ namespace DravoTix {
 		curmax--;
 		_delsee();
 		if(_main) {
-		    buf2 = new string[maxline2];
+		    buf2 = new string[maxline1];
 		    for(int i=0;i<nomer;i++)
 			buf2[i] = buf1[i];
 		    for(int i=nomer;i<curmax;i++)
 			buf2[i] = buf1[i+1];
-		    buf1 = new string[maxline1];	
+		    buf1 = new string[maxline2];	
 
 		    _main = false;
 	    	}else {
