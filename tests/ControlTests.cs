@@ -29,6 +29,15 @@ namespace DravoTix.Tests
 			Assert.Equal(new Size(37, 37), b.ButtonSize);
 			Assert.Equal(32, b.ImageSize);
 			Assert.Equal(37, Face(b, "bmp_d").Width);
+			// A picture set after the size change fills the whole 32-pixel face.
+			Bitmap pic = new Bitmap(32, 32);
+			using (Graphics g = Graphics.FromImage(pic))
+			{
+				g.Clear(Color.White);
+				g.FillRectangle(Brushes.Red, 4, 4, 24, 24);
+			}
+			b.Image = pic;
+			Assert.Equal(Color.Red.ToArgb(), Face(b, "bmp").GetPixel(28, 28).ToArgb());
 		}
 
 		[Fact]
@@ -96,6 +105,7 @@ namespace DravoTix.Tests
 			Assert.Equal(45, panel.ClientSize.Height);
 			Assert.Equal(new Point(86, 4), items[2].Location);
 			Assert.Equal(32, items[2].ImageSize);
+			Assert.Equal(32, items[2].Image.Width);
 
 			ImageList il = new ImageList();
 			Bitmap red = new Bitmap(16, 16);

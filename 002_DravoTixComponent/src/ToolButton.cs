@@ -287,7 +287,7 @@ namespace DravoTix.Component
 		/// </summary>
 		[DefaultValue(ToolButtonSize.E16)]
 		public ToolButtonSize ButtonSizeType
-		{ get{ return size; } set{ size=value; ButtonResize(); } }
+		{ get{ return size; } set{ size=value; ButtonResize(isNullPic); } }
 
 		/// <summary>
 		/// Get or Set Context Menu.
