@@ -113,7 +113,7 @@ namespace DravoTix.Tests
 		{
 			string exe = new Uri(typeof(PDCForm).Assembly.CodeBase).LocalPath;
 			string ini = Path.GetDirectoryName(exe) + "/config.ini";
-			File.Delete(ini);
+			File.WriteAllText(ini, "[Application]\nAllowMultipleInstances=0\n");
 			Process first = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\""));
 			try
 			{
@@ -128,9 +128,10 @@ namespace DravoTix.Tests
 				si.UseShellExecute = false;
 				si.RedirectStandardOutput = true;
 				Process second = Process.Start(si);
-				string said = second.StandardOutput.ReadToEnd();
-				Assert.True(second.WaitForExit(30000));
-				Assert.Contains("One copy of this program has already run!", said);
+				bool ended = second.WaitForExit(30000);
+				if (!ended) second.Kill();
+				Assert.True(ended);
+				Assert.Contains("One copy of this program has already run!", second.StandardOutput.ReadToEnd());
 				using (TInifile inf = new TInifile(ini)) Assert.Equal(guid, inf.ReadString("Application", "GUID", ""));
 			}
 			finally
@@ -142,7 +143,10 @@ namespace DravoTix.Tests
 		[Fact]
 		public void P1_P13_WindowHasItsTitleAndToolbar()
 		{
+			SplashScreen.Start();
 			Open();
+			// No splash is left once the window has loaded.
+			Assert.True(Helpers.WaitFor(delegate { return typeof(SplashScreen).GetField("splashThread", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) == null; }));
 			Assert.Equal("PocketDC 1.0", form.Text);
 			for (int i = 1; i <= 10; i++)
 			{
@@ -260,6 +264,12 @@ namespace DravoTix.Tests
 			Assert.True(Helpers.WaitFor(delegate { return Users.Items[0].SubItems[1].Text != "" && Users.Items[1].SubItems[1].Text != ""; }));
 			Item(Chat, "u_menuItem1").PerformClick();
 			Assert.Equal("bob - Online", Tabs.SelectedTab.Text);
+			// Again on an open tab: the tab is shown and no line is written.
+			form.SelectPage(ChatPage);
+			Item(Chat, "u_menuItem1").PerformClick();
+			Assert.Equal("bob - Online", Tabs.SelectedTab.Text);
+			Assert.Equal(1, form.privatemes.Count);
+			Assert.Equal("", Box(form.privatemes[0], "textBox2").Text);
 		}
 
 		[Fact]

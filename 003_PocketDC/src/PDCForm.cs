@@ -403,7 +403,7 @@ namespace PocketDC
 				}
 			}
 
-			return (allowMultipleInstances && TApplication.IsAlreadyRun(guid, true));
+			return (!allowMultipleInstances && TApplication.IsAlreadyRun(guid, true));
 		}
 
 		private static void Main() 
@@ -427,8 +427,7 @@ namespace PocketDC
 			}
 			catch(Exception ex)
 			{
-				// The splash is closed here too, because OnActivated never runs if construction
-				// fails.
+				// The splash is closed here too, because Load never runs if construction fails.
 				SplashScreen.CloseSplash();
 				TApplication.ErrorMessage(ex);
 			}
@@ -443,12 +442,15 @@ namespace PocketDC
 				WindowState = FormWindowState.Maximized;
 
 			LoadSettings();
+			// The splash closes once the form has loaded, since a display without a window
+			// manager never activates the form.
+			SplashScreen.CloseSplash();
 		}
 
 		protected override void OnActivated(EventArgs e)
 		{
 			base.OnActivated (e);
-			// The first activation of the form is what closes the splash screen.
+			// The first activation of the form also closes the splash screen.
 			SplashScreen.CloseSplash();
 		}
 
@@ -669,8 +671,13 @@ namespace PocketDC
 						// A page's Name is its tab index, so the tab is found by its page.
 						PT = null;
 						foreach (PrivateTab p in privatemes) if (p.Page == tabs.Controls[i]) PT = p;
-						te.Text = "<" + vUser + "> " + vText;
-						PT.OnChat(null, te);
+						// A null text, from the user menu, only shows the tab.
+						if (vText == null) this.SelectPage(PT.Page);
+						else
+						{
+							te.Text = "<" + vUser + "> " + vText;
+							PT.OnChat(null, te);
+						}
 						return;
 					}
 				}

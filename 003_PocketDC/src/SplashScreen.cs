@@ -76,10 +76,9 @@ namespace PocketDC
 			try
 			{
 				
-			// Close has to run on the splash's own thread, so it is invoked there. Errors while
-			// closing are swallowed.
+			// Close has to run on the splash's own thread, so it is invoked there, and the form is
+			// disposed there as it closes. Errors while closing are swallowed.
 			splash.Invoke(new EventHandler(splash.KillMe));
-			splash.Dispose();
 			splash=null;
 			}
 			catch{}
