@@ -120,7 +120,9 @@ namespace DravoTix.Tests
 				string guid = "";
 				Assert.True(Helpers.WaitFor(delegate
 				{
-					using (TInifile inf = new TInifile(ini)) guid = inf.ReadString("Application", "GUID", "");
+					// Read from a stream: an ini opened by name is written back when disposed, which
+					// would race with the program's own write.
+					using (FileStream fs = File.OpenRead(ini)) using (TInifile inf = new TInifile(fs)) guid = inf.ReadString("Application", "GUID", "");
 					return guid.Length == 36 && NativeMethods.FindWindow(null, DClient.FullAppName) != IntPtr.Zero;
 				}));
 
