@@ -73,6 +73,23 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
+		public void IniFile_WritesAfterTheLastKeyOrSectionIsDeleted()
+		{
+			string file = Helpers.TempDir() + "z.ini";
+			File.WriteAllLines(file, new string[] { "[A]", "k=1", "", "[B]", "m=2" });
+			TInifile ini = new TInifile(file);
+			Assert.True(ini.DeleteKey("A", "k"));
+			ini.WriteString("A", "k2", "v");
+			Assert.Equal("v", ini.ReadString("A", "k2", "NONE"));
+			Assert.True(ini.EraseSection("A"));
+			Assert.True(ini.EraseSection("B"));
+			ini.WriteString("C", "x", "1");
+			Assert.Equal("1", ini.ReadString("C", "x", "NONE"));
+			ini.UpdateFile();
+			Assert.Equal(new string[] { "[C]", "x=1" }, Array.FindAll(File.ReadAllLines(file), delegate(string line) { return line.Length > 0; }));
+		}
+
+		[Fact]
 		public void IniFile_ReloadsWhenTheFileChangesOnDisk()
 		{
 			string file = Helpers.TempDir() + "d.ini";

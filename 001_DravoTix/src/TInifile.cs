@@ -219,8 +219,9 @@ namespace DravoTix {
                 return;
             }
 
-            // When the table is full, capacity doubles. New slots get ident arrays of max_ident.
-            sect = SetSectionLength(sect, sect.Length * 2);
+            // When the table is full, capacity doubles; an empty table gets one slot. New slots
+            // get ident arrays of max_ident.
+            sect = SetSectionLength(sect, sect.Length > 0 ? sect.Length * 2 : 1);
             sect[cur_sect].name = name;
             sect[cur_sect].line = line;
             cur_sect++;
@@ -229,9 +230,10 @@ namespace DravoTix {
         private void AddIdent(int section, string name, string value, int line, int val_st) {
             // An index outside the table is ignored without error.
             if (section > -1 && section < sect.Length) {
-                // When a section is full, its ident capacity doubles before the append.
+                // When a section is full, its ident capacity doubles before the append; an empty
+                // array gets room for one.
                 if (sect[section].max >= (sect[section].ident.Length)) {
-                    sect[section].ident = SetIdentLength(sect[section].ident, sect[section].ident.Length * 2);
+                    sect[section].ident = SetIdentLength(sect[section].ident, sect[section].ident.Length > 0 ? sect[section].ident.Length * 2 : 1);
                 }
                 sect[section].ident[sect[section].max].name = name;
                 sect[section].ident[sect[section].max].line = line;
