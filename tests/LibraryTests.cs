@@ -70,6 +70,11 @@ namespace DravoTix.Tests
 			ini.Formating();
 			ini.UpdateFile();
 			Assert.Equal(new string[] { "[A]", "a2=2", "", "[C]", "c1=5", "c2=6", "" }, File.ReadAllLines(file));
+			// Writes and deletes after Formating find the rebuilt lines.
+			ini.WriteString("C", "c2", "7");
+			Assert.True(ini.DeleteKey("A", "a2"));
+			ini.UpdateFile();
+			Assert.Equal(new string[] { "[A]", "", "[C]", "c1=5", "c2=7", "" }, File.ReadAllLines(file));
 		}
 
 		[Fact]
@@ -155,6 +160,16 @@ namespace DravoTix.Tests
 			for (int i = 0; i < 150; i++) small.Add(i);
 			Assert.Equal(154, small.Length);
 			Assert.Equal("149", small[153]);
+
+			// Two tail deletions shrink the spare array below the active one; growing still works.
+			TStringList shrunk = new TStringList();
+			for (int i = 0; i < 400; i++) shrunk.Add(i);
+			Assert.True(shrunk.Delete(100, 300));
+			Assert.True(shrunk.Delete(10, 90));
+			for (int i = 0; i < 400; i++) shrunk.Add(i);
+			Assert.Equal(410, shrunk.Length);
+			Assert.Equal("9", shrunk[9]);
+			Assert.Equal("399", shrunk[409]);
 		}
 
 		[Fact]
@@ -185,6 +200,13 @@ namespace DravoTix.Tests
 			Assert.True(TConvert.StrToBool("2", true));
 			Assert.Equal(2.5, TMath.StrToDouble("2.5", 0), 3);
 			Assert.Equal(31, TMath.StrToInt("1F", 0));
+			// Only a "0x" prefix is dropped before the hex retry.
+			Assert.Equal(-1, TConvert.StrToInt("1.5", -1));
+			Assert.Equal(-1L, TMath.StrToLong("2.5", -1));
+			Assert.Equal((byte)9, TConvert.StrToByte("300", 9));
+			// Hex text reads as a whole number for the floating-point types too.
+			Assert.Equal(255.0, TConvert.StrToDouble("FF", 0), 3);
+			Assert.Equal(31f, TMath.StrToFloat("0x1F", 0), 3);
 		}
 
 		#endregion
@@ -203,6 +225,7 @@ namespace DravoTix.Tests
 			Assert.Equal(4, TStringTools.Seek("a=b=c", '=', 2) + 1);
 			Assert.Equal(3, TStringTools.Seek_end("a=b=c", '='));
 			Assert.Equal(-1, TStringTools.Seek("abc", 'z'));
+			Assert.Equal(1, TStringTools.Seek("aa", 'a', 2));
 		}
 
 		#endregion
@@ -214,6 +237,7 @@ namespace DravoTix.Tests
 		{
 			Assert.Equal("\u043f\u0440\u0438\u0432\u0435\u0442, \u041c\u0438\u0440 1", TLang.Ru("privet, Mir 1"));
 			Assert.Equal("\u0447\u0430\u0441\u044f", TLang.Ru("chasya"));
+			Assert.Equal("\u0427\u0430\u0441", TLang.Ru("Chas"));
 		}
 
 		#endregion
@@ -231,6 +255,7 @@ namespace DravoTix.Tests
 			Assert.Equal("Close", lang.GetText(2, "x"));
 			Assert.Equal("x", lang.GetText(3, "x"));
 			Assert.Equal("en.lng", lang.LangFile);
+			Assert.Equal("en", lang.LangName);
 			Assert.False(lang.ChangeLanguage(file + ".missing"));
 		}
 
@@ -292,6 +317,11 @@ namespace DravoTix.Tests
 			try
 			{
 				Assert.True(Log.Create(dir));
+				// Creating it again while open reopens the file.
+				Assert.True(Log.Create(dir));
+				Log.State = ELogOut.None;
+				Log.Print("quiet");
+				Log.State = ELogOut.Console;
 				Log.Error("Open", "no file");
 				Log.Close();
 			}
@@ -302,6 +332,7 @@ namespace DravoTix.Tests
 			}
 			Assert.Equal("#> Error! (Open) - no file", heard);
 			Assert.Contains("#> Error! (Open) - no file", w.ToString());
+			Assert.DoesNotContain("quiet", w.ToString());
 			Assert.Contains("#> Error! (Open) - no file", File.ReadAllText(dir + "main.log"));
 		}
 

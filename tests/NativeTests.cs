@@ -74,6 +74,10 @@ namespace DravoTix.Tests
 			string title;
 			Assert.Equal(7, NativeMethods.GetConsoleTitle(out title));
 			Assert.Equal("Title \u043f", title);
+			// A title longer than 256 characters fits the buffer.
+			Assert.True(NativeMethods.SetConsoleTitle(new string('t', 300)));
+			Assert.Equal(300, NativeMethods.GetConsoleTitle(out title));
+			Assert.Equal(new string('t', 300), title);
 			Assert.True(NativeMethods.Beep());
 			// The on-screen keyboard exists on Windows CE only.
 			Assert.Equal(-1, NativeMethods.ShowKeyBoard(true));

@@ -205,10 +205,9 @@ namespace DravoTix
 
         public static int GetConsoleTitle(out string lpConsoleTitle)
         {
-            // The buffer holds 512 bytes but 512 characters are announced to the native call, so
-            // titles up to 256 UTF-16 characters fit in the real buffer.
+            // The buffer holds the 512 UTF-16 characters announced to the native call.
             const int MAX_TITLE_LEN = 512;
-            Byte[] lpbitmap = new Byte[MAX_TITLE_LEN];
+            Byte[] lpbitmap = new Byte[MAX_TITLE_LEN * 2];
             int eee = 0;
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
             {

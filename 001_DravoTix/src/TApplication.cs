@@ -61,8 +61,10 @@ namespace DravoTix
         public static void ShowMessage(string Text)
         {
             // Re-reads the path of the assembly calling ShowMessage, so the caption shows that
-            // program's file name rather than this library's.
-            _InitFilePath(Assembly.GetCallingAssembly().GetName().CodeBase);
+            // program's file name rather than this library's. A call from this library keeps the
+            // path already read.
+            Assembly caller = Assembly.GetCallingAssembly();
+            if (caller != Assembly.GetExecutingAssembly()) _InitFilePath(caller.GetName().CodeBase);
             NativeMethods.MessageBox(Text, "DravoTix Application - " + ap_exename);
         }
         /// <summary>

@@ -259,9 +259,9 @@ namespace DravoTix
             }
             catch
             {
-                // A failed hex parse is retried after dropping the first two characters, which
-                // accepts a prefix such as "0x1F" as 31. A string shorter than two characters
-                // throws here.
+                // A failed hex parse is retried without a "0x" prefix, which accepts "0x1F" as
+                // 31. Any other text throws here.
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 return long.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -277,6 +277,7 @@ namespace DravoTix
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 return int.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -288,14 +289,15 @@ namespace DravoTix
             double ret;
             try
             {
-                // NumberStyles.HexNumber is not accepted for double and float parsing, so this
-                // call always throws and the retry fails too; callers fall back to their default.
-                ret = double.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                // NumberStyles.HexNumber is not accepted for double and float parsing, so the
+                // hex digits are read as a whole number: "FF" gives 255.
+                ret = long.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
-                return double.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                return long.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             return ret;
         }
@@ -305,12 +307,13 @@ namespace DravoTix
             float ret;
             try
             {
-                ret = float.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                ret = long.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
-                return float.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                return long.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             return ret;
         }
@@ -324,6 +327,7 @@ namespace DravoTix
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 return short.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -339,6 +343,7 @@ namespace DravoTix
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 return ushort.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -354,6 +359,7 @@ namespace DravoTix
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 return byte.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }

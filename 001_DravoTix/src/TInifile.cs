@@ -722,17 +722,19 @@ namespace DravoTix {
             slist.Clear();
             int i;
             // The rebuilt text drops the original spacing and any lines that are not headers, keys
-            // or comments. An implicit "default" section gets an explicit [default] header.
+            // or comments. An implicit "default" section gets an explicit [default] header. The
+            // table's line numbers and value offsets are set to the rebuilt lines.
             for (int j = 0; j < cur_sect; j++) {
-                slist.Add("[" + sect[j].name + "]");
+                sect[j].line = slist.Add("[" + sect[j].name + "]");
                 for (i = 0; i < sect[j].max; i++) {
                     if (sect[j].ident[i].name != ";") {
-                        slist.Add(sect[j].ident[i].name + "=" + sect[j].ident[i].value);
+                        sect[j].ident[i].line = slist.Add(sect[j].ident[i].name + "=" + sect[j].ident[i].value);
+                        sect[j].ident[i].val_st = sect[j].ident[i].name.Length + 1;
                     }
                     else {
                         // Comment entries are written back as ";" followed by their text, with no
                         // "=".
-                        slist.Add(sect[j].ident[i].name + sect[j].ident[i].value);
+                        sect[j].ident[i].line = slist.Add(sect[j].ident[i].name + sect[j].ident[i].value);
                     }
                 }
                 slist.Add();
@@ -834,6 +836,7 @@ namespace DravoTix {
                 _TInifile(filename, appath);
                 return;
             }
+            if (appath) filename = TFilesPlus.ExePath + filename;
             FFileName = filename;
             flp.IsFileModify(FFileName);
             // Forces the save below even when nothing was edited.

@@ -323,10 +323,10 @@ namespace DravoTix
             }
             catch
             {
-                // This runs only when the plain hex parse failed, and it drops the first two
-                // characters whatever they are, so a "0x" prefix is skipped. For "0x1F", 'x' fails
-                // the first parse and "1F" then gives 31. Text shorter than two characters throws
-                // here, and StrToLong turns that into its default.
+                // This runs only when the plain hex parse failed, and it drops a "0x" prefix only.
+                // For "0x1F", 'x' fails the first parse and "1F" then gives 31. Any other text
+                // throws here, and StrToLong turns that into its default.
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 Result = Int64.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -351,9 +351,9 @@ namespace DravoTix
             }
             catch
             {
-                // The first two characters are dropped without checking them. A hex value past
-                // Int32.MaxValue reads as two's complement, so "FFFFFFFF" gives -1 rather than
-                // failing.
+                // Only a "0x" prefix is dropped. A hex value past Int32.MaxValue reads as two's
+                // complement, so "FFFFFFFF" gives -1 rather than failing.
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 Result = Int32.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -372,12 +372,14 @@ namespace DravoTix
             try
             {
                 //开始转换
-                Result = double.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                // Hex is not accepted for double parsing, so the digits are read as a whole number.
+                Result = Int64.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
-                Result = double.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                Result = Int64.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             return Result;
         }
@@ -394,12 +396,13 @@ namespace DravoTix
             try
             {
                 //开始转换
-                Result = float.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                Result = Int64.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
-                Result = float.Parse(String, System.Globalization.NumberStyles.HexNumber);
+                Result = Int64.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
             return Result;
         }
@@ -420,6 +423,7 @@ namespace DravoTix
             }
             catch
             {
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 Result = Int16.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -442,8 +446,8 @@ namespace DravoTix
             }
             catch
             {
-                // If the text has no prefix and still fails, cutting two characters makes the
-                // second parse throw or read the wrong digits. Callers catch this.
+                // Text with no "0x" prefix that still fails throws here. Callers catch this.
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 Result = UInt16.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }
@@ -468,6 +472,7 @@ namespace DravoTix
             {
                 // Values above FF overflow a byte and throw. StrToByte then returns its default,
                 // and StrToBool treats that as not 1 or 0.
+                if (!String.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) throw;
                 String = String.Remove(0, 2);
                 Result = byte.Parse(String, System.Globalization.NumberStyles.HexNumber);
             }

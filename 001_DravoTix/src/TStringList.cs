@@ -55,15 +55,15 @@ namespace DravoTix {
 	    // goes into the spare array, and the new line is written there at index curmax.
 	    if((curmax+1 > maxline1 && _main) || (curmax+1 > maxline2 && !_main)) {
 		if(_main) {
-		    // CopyTo requires the spare array to be at least as long as the active one. That holds
-		    // as long as its capacity stays ahead.
-		    buf1.CopyTo(buf2, 0);
+		    // Only the lines in use are copied, since after a shrink the active array can be
+		    // longer than the spare one; the spare capacity stays ahead of curmax.
+		    Array.Copy(buf1, buf2, curmax);
 		    buf1 = new string[maxline1 + icr_buf2];
 		    buf2[curmax] = str;
 		    maxline1 += icr_buf2;
 		    _main = false;
 	    	}else {
-		    buf2.CopyTo(buf1, 0);
+		    Array.Copy(buf2, buf1, curmax);
 		    buf2 = new string[maxline2 + icr_buf2];
 		    buf1[curmax] = str;
 		    maxline2 += icr_buf2;
@@ -130,12 +130,12 @@ namespace DravoTix {
 		// array into the spare one.
 		if((curmax+1 > maxline1 && _main) || (curmax+1 > maxline2 && !_main)) {
 		    if(_main) {
-			buf1.CopyTo(buf2, 0);
+			Array.Copy(buf1, buf2, curmax);
 			buf1 = new string[maxline1 + icr_buf2];
 			maxline1 += icr_buf2;
 			_main = false;
 	    	    }else {
-			buf2.CopyTo(buf1, 0);
+			Array.Copy(buf2, buf1, curmax);
 			buf2 = new string[maxline2 + icr_buf2];
 			maxline2 += icr_buf2;
 			_main = true;

@@ -82,6 +82,8 @@ namespace DravoTix.Loging
 		static public bool Create (string Filename) {Path = Filename; return Create();}
 		static public bool Create()
 		{
+			// A log already open is closed first, so its file is not opened twice.
+			Close();
 			try{
 					// The path is concatenated directly with the file name, so Path must end with
 					// a directory separator.
@@ -126,11 +128,7 @@ namespace DravoTix.Loging
 			set{hide = value;}
 		}
 
-		/// <summary>
-		/// This property is an instance member over static state; it can only be reached through an
-		/// instance, and the constructor is private.
-		/// </summary>
-		public ELogOut State{
+		static public ELogOut State{
 			get{return state;}
 			set{state = value;}
 		}
@@ -306,7 +304,7 @@ namespace DravoTix.Memory
 			// LocalReAlloc may move the block, so callers must replace pv with the returned
 			// pointer; on failure the original block is left allocated and an OutOfMemoryException
 			// is thrown.
-			IntPtr pNewMem = LocalReAlloc(pv,(int)cb,LocalMemoryFlags.LMEM_ZEROINIT);
+			IntPtr pNewMem = LocalReAlloc(pv,(int)cb,LocalMemoryFlags.LMEM_MOVEABLE | LocalMemoryFlags.LMEM_ZEROINIT);
 			if (pNewMem == IntPtr.Zero)
 			{
 				throw new OutOfMemoryException();

@@ -21,6 +21,7 @@
 
 #define ERROR_ALREADY_EXISTS 183
 #define IDOK 1
+#define LMEM_MOVEABLE 0x2
 #define LMEM_ZEROINIT 0x40
 #define IDLE_PRIORITY_CLASS 0x40
 #define BELOW_NORMAL_PRIORITY_CLASS 0x4000
@@ -231,7 +232,10 @@ void *LocalAlloc(unsigned flags, unsigned bytes)
 void *LocalReAlloc(void *mem, int bytes, unsigned flags)
 {
 	size_t old = malloc_usable_size(mem);
-	char *p = realloc(mem, bytes > 0 ? bytes : 1);
+	char *p;
+	/* Without LMEM_MOVEABLE a block may only change in place, so it cannot grow past its room. */
+	if (!(flags & LMEM_MOVEABLE) && (size_t)bytes > old) return NULL;
+	p = realloc(mem, bytes > 0 ? bytes : 1);
 	if (p && (flags & LMEM_ZEROINIT) && (size_t)bytes > old) memset(p + old, 0, bytes - old);
 	return p;
 }

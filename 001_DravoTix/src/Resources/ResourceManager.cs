@@ -55,13 +55,13 @@ namespace DravoTix.Resources
                 Bitmap bmp;
                 try
                 {
-                    // GDI+ keeps reading from the stream a Bitmap is built on, so closing it here
-                    // can break later use of the image. On failure the stream is left open and
+                    // GDI+ keeps reading from the stream a Bitmap is built on, so the picture is
+                    // copied before the stream is closed. On failure the stream is closed and
                     // null is returned.
-                    bmp = new Bitmap(s);
+                    using (Bitmap b = new Bitmap(s)) bmp = new Bitmap(b);
                     s.Close();
                 }
-                catch { return null; }
+                catch { s.Close(); return null; }
                 return bmp;
             }
             return null;

@@ -48,7 +48,10 @@ namespace DravoTix.Text
 			    // returns a pair unchanged when it is not in its table, so "yb" comes out as the
 			    // Latin letters "yb".
 			    if (ch == 'y' || (ch == 'c' && ch2 == 'h') || (ch == 'u' && ch2 == 'i') || (ch == 'w' && ch2 == 'j')){
-				r += RuChar(x.ToString() + x2.ToString());
+				string pair = x.ToString() + x2.ToString();
+				// A capitalised pair such as "Ch" is looked up as "CH" when that is in the table.
+				if (Char.IsUpper(x) && RuChar(pair.ToUpper()) != pair.ToUpper()) pair = pair.ToUpper();
+				r += RuChar(pair);
 			       	// The extra increment skips the second letter of the pair; together with the
 			       	// one below, m moves by two.
 			       	m++;

@@ -122,6 +122,8 @@ namespace DravoTix.Text
             }
             catch { if (sr != null) sr.Close(); return false; }
             this.langfile = TFilesPlus.ExtractFileName(FileName);
+            // The pack is named by its file name without the extension: "en.lng" gives "en".
+            this.langname = Path.GetFileNameWithoutExtension(FileName);
             this.filename = FileName;
             return true;
         }

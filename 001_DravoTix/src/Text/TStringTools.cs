@@ -123,10 +123,10 @@ namespace DravoTix.Text
     /// <returns>Позиция найденного знака</returns>
     public static int Seek(string str, char chr, int nom)
     {
-      // nom counts from 1. Values below 1, or not below the string length, return -1.
+      // nom counts from 1. Values below 1, or above the string length, return -1.
       int j = 0;
       if (nom < 1) return -1;
-      if (nom >= str.Length) return -1;
+      if (nom > str.Length) return -1;
       for (int i = 0; i < str.Length; i++) 
         if (str[i] == chr) 
         { 
@@ -146,7 +146,7 @@ namespace DravoTix.Text
     {
       int j = 0;
       if (nom < 1) return -1;
-      if (nom >= str.Length) return -1;
+      if (nom > str.Length) return -1;
       for (int i = str.Length-1; i > -1; i--) 
         if (str[i] == chr)
         {
@@ -169,7 +169,7 @@ namespace DravoTix.Text
       // returned index is a position in the whole string.
       int j = 0;
       if (nom < 1) return -1;
-      if (nom >= str.Length) return -1;
+      if (nom > str.Length) return -1;
       if (mode)
       {
         if (st < 0) st = 0;
