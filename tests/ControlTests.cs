@@ -115,6 +115,12 @@ namespace DravoTix.Tests
 			panel.ImageList = il;
 			Assert.NotSame(blank, items[0].Image);
 			Assert.Same(blank, items[1].Image);
+
+			// A wider panel gets a background of its new width, with the border at its right edge.
+			panel.Width = 300;
+			Bitmap bmp = (Bitmap)Helpers.Field(panel, "bmp");
+			Assert.Equal(panel.ClientSize.Width, bmp.Width);
+			Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(bmp.Width - 1, 10).ToArgb());
 		}
 
 		#endregion
@@ -135,6 +141,10 @@ namespace DravoTix.Tests
 			// The caption's background covers the frame's top line where the caption is.
 			Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(6, 5).ToArgb());
 			Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
+			// A resize draws on a new bitmap and releases the old one.
+			bevel.Size = new Size(60, 60);
+			Assert.Equal(new Size(60, 60), ((Bitmap)Helpers.Field(bevel, "bmp")).Size);
+			Assert.Throws<ArgumentException>(delegate { int w = bmp.Width; });
 		}
 
 		#endregion

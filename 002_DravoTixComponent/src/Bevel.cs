@@ -47,8 +47,11 @@ namespace DravoTix.Component
 
 		protected override void OnParentChanged(EventArgs e)
 		{
+			// The parent's colour is kept even while not transparent, for a later switch.
+			if(Parent!=null) lasttrans=Parent.BackColor;
 			if(Parent!=null && transparent && Parent.BackColor!=backcol.Color)
 			{
+				backcol.Dispose();
 				backcol=new SolidBrush(Parent.BackColor);
 				lasttrans=Parent.BackColor;
 				Draw();
@@ -73,6 +76,7 @@ namespace DravoTix.Component
 				}
 				else if(lasttrans!=backcol.Color)
 				{
+					backcol.Dispose();
 					backcol=new SolidBrush(lasttrans);
 					Draw();
 					Invalidate();
@@ -89,6 +93,7 @@ namespace DravoTix.Component
 				// The colour is always stored but only drawn while not transparent.
 				if(!transparent && value!=backcol.Color)
 				{
+					backcol.Dispose();
 					backcol=new SolidBrush(value);
 					Draw();
 					Invalidate();
@@ -106,6 +111,8 @@ namespace DravoTix.Component
 			{
 				if(value!=forecol.Color)
 				{
+					forecol.Dispose();
+					border_pen.Dispose();
 					forecol=new SolidBrush(value);
 					border_pen=new Pen(value);
 					Draw();
@@ -116,6 +123,9 @@ namespace DravoTix.Component
 
 		protected override void OnResize(EventArgs e)
 		{
+			// The old canvas is released before a new one of the new size is made.
+			gr?.Dispose();
+			bmp?.Dispose();
 			bmp=new Bitmap(Size.Width, Size.Height);
 			gr=Graphics.FromImage(bmp);
 			Draw();
@@ -162,7 +172,8 @@ namespace DravoTix.Component
 
 		protected override void Dispose(bool disposing)
 		{
-			lock(this)
+			// Managed objects are released only on an explicit Dispose, not from the finalizer.
+			if(disposing) lock(this)
 			{
 				bmp.Dispose();
 				backcol.Dispose();
@@ -176,7 +187,7 @@ namespace DravoTix.Component
 
 		~Bevel()
 		{
-			Dispose(true);
+			Dispose(false);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -62,6 +62,8 @@ namespace DravoTix.Component
 		{
 			lock(this)
 			{
+				// The old faces are released before new ones of the new size are made.
+				if(bmp!=null){ gr.Dispose(); bmp.Dispose(); bmp_d.Dispose(); bmp_gr.Dispose(); }
 				bmp_d=new Bitmap((int)size,(int)size);
 				bmp=new Bitmap((int)size,(int)size);
 				bmp_gr=new Bitmap((int)size,(int)size);
@@ -73,10 +75,12 @@ namespace DravoTix.Component
 
 				if(clear)
 				{
+					if(pic!=null){ pic.Dispose(); pic_gr.Dispose(); }
 					pic=new Bitmap(pic_size,pic_size);
 					pic_gr=new Bitmap(pic_size,pic_size);
 					gr=Graphics.FromImage(pic);
 					gr.FillRectangle(backcol,0,0,pic.Width,pic.Height);
+					gr.Dispose();
 					gr=Graphics.FromImage(pic_gr);
 					gr.FillRectangle(backcol,0,0,pic.Width,pic.Height);
 					isNullPic=true;
@@ -95,6 +99,8 @@ namespace DravoTix.Component
 		/// </summary>
 		private void GenBitmaps()
 		{
+			// Each face gets its own Graphics, and the one before it is released.
+			gr.Dispose();
 			gr=Graphics.FromImage(bmp);
 			gr.DrawRectangle(border_pen,0,0,(int)size-2,(int)size-2);
 			gr.FillRectangle(backcol,1,1,(int)size-3,(int)size-3);
@@ -103,6 +109,7 @@ namespace DravoTix.Component
 			gr.DrawLine(border_pen2,0,(int)size-1,(int)size-1,(int)size-1);
 			gr.DrawImage(pic,2,2,new Rectangle(0,0,pic_size,pic_size),GraphicsUnit.Pixel);
 
+			gr.Dispose();
 			gr=Graphics.FromImage(bmp_d);
 			gr.DrawLine(back_pen,0,0,0,(int)size-1);
 			gr.DrawLine(back_pen,0,0,(int)size-1,0);
@@ -110,6 +117,7 @@ namespace DravoTix.Component
 			gr.FillRectangle(backcol,2,2,(int)size-3,(int)size-3);
 			gr.DrawImage(pic,3,3,new Rectangle(0,0,pic_size,pic_size),GraphicsUnit.Pixel);
 
+			gr.Dispose();
 			gr=Graphics.FromImage(bmp_gr);
 			gr.DrawRectangle(border_pen,0,0,(int)size-2,(int)size-2);
 			gr.FillRectangle(backcol,1,1,(int)size-3,(int)size-3);
@@ -146,6 +154,7 @@ namespace DravoTix.Component
 			// top-left edge blends into the new parent.
 			if(Parent!=null&&back_pen!=null&&Parent.BackColor!=back_pen.Color)
 			{
+				back_pen.Dispose();
 				back_pen=new Pen(Parent.BackColor);
 				GenBitmaps();
 				Invalidate();
@@ -206,6 +215,7 @@ namespace DravoTix.Component
 			{
 				if(value!=backcol.Color)
 				{
+					backcol.Dispose();
 					backcol=new SolidBrush(value);
 					GenBitmaps();
 					Invalidate();
@@ -225,11 +235,14 @@ namespace DravoTix.Component
 				lock(this)
 				{
 					isNullPic=false;
-					// The new image is scaled onto the current icon bitmap, clipped to image_rect,
-					// and the TBitmap is then made ImageSize pixels square.
+					// The new image is scaled onto the current icon bitmap, cleared to the button
+					// colour and clipped to image_rect, and the TBitmap is then made ImageSize
+					// pixels square.
 					Graphics g=Graphics.FromImage(pic);
 					g.Clip=new Region(ClientRectangle);
+					g.Clear(this.backcol.Color);
 					g.DrawImage(value,ClientRectangle,new Rectangle(0,0,value.Width,value.Height),GraphicsUnit.Pixel);
+					g.Dispose();
 
 					using(TBitmap tbmp=new TBitmap(ImageSize,ImageSize))
 					{
@@ -248,6 +261,7 @@ namespace DravoTix.Component
 							}
 						// The coloured icon is copied out before the grey pass, because the grey
 						// pass writes into the same TBitmap.
+						pic.Dispose();
 						pic=tbmp.ToBitmap();
 								
 						for(int i=0;i<ImageSize;i++)
@@ -260,6 +274,7 @@ namespace DravoTix.Component
 								cl.R=A;cl.G=A;cl.B=A;
 								tbmp.SetPixel(i,j,(Color)cl);
 							}
+						pic_gr.Dispose();
 						pic_gr=tbmp.ToBitmap();
 					}
 					GenBitmaps();
@@ -346,7 +361,8 @@ namespace DravoTix.Component
 		{
 			// The lock matches the one in ButtonResize and Image, so the shared bitmaps are not
 			// disposed while they are being rebuilt.
-			lock(this)
+			// Managed objects are released only on an explicit Dispose, not from the finalizer.
+			if(disposing) lock(this)
 			{
 				bmp.Dispose();
 				bmp_d.Dispose();
@@ -368,8 +384,8 @@ namespace DravoTix.Component
 		/// </summary>
 		~ToolButton()
 		{
-			// The finalizer goes through the same Dispose path as an explicit call.
-			this.Dispose(true);
+			// The finalizer leaves the managed objects to their own finalizers.
+			this.Dispose(false);
 			GC.SuppressFinalize(this);
 		}
 		#endregion

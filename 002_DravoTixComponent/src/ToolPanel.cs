@@ -86,6 +86,24 @@ namespace DravoTix.Component
 		/// <param name="e">Information in Paint Event.</param>
 		protected override void OnPaintBackground(PaintEventArgs e)
 		{ e.Graphics.DrawImage(bmp,0,0); }
+		/// <summary>
+		/// Resize Event: the background bitmap follows the client size.
+		/// </summary>
+		/// <param name="e">Information in Event.</param>
+		protected override void OnResize(EventArgs e)
+		{
+			// The constructor sets the size before it makes the first bitmap.
+			if(bmp!=null)
+			{
+				canvas.Dispose();
+				bmp.Dispose();
+				bmp=new Bitmap(ClientSize.Width,ClientSize.Height);
+				canvas=Graphics.FromImage(bmp);
+				Draw();
+				Invalidate();
+			}
+			base.OnResize(e);
+		}
 
 		#region Properties
 
@@ -99,6 +117,7 @@ namespace DravoTix.Component
 			{
 				if(value!=backcol.Color)
 				{
+					backcol.Dispose();
 					backcol=new SolidBrush(value);
 					Draw();
 					Invalidate();
@@ -131,6 +150,8 @@ namespace DravoTix.Component
 						ClientSize=new Size(ClientSize.Width,(int)size+8);
 						// The background bitmap is rebuilt at the new client size, so the border
 						// is drawn at the new height.
+						canvas.Dispose();
+						bmp.Dispose();
 						bmp=new Bitmap(ClientSize.Width,ClientSize.Height);
 						canvas=Graphics.FromImage(bmp);
 						Draw();
