@@ -145,11 +145,16 @@ namespace PocketDC
 		}
 
 		/// <summary>
-		/// Settings are written on every Dispose call, including when the form closes.
+		/// Settings are written on every explicit Dispose call, including when the form closes,
+		/// but not from the finalizer.
 		/// </summary>
 		protected override void Dispose(bool disposing) 
 		{
-			SaveSettings();
+			if (disposing)
+			{
+				SaveSettings();
+				g.Dispose();
+			}
 			base.Dispose (disposing);
 		}
 
@@ -721,10 +726,15 @@ namespace PocketDC
 
 		/// <summary>
 		/// Only the first private tab with a matching nick has its caption and offline flag
-		/// updated.
+		/// updated. It runs on the tabs' thread, where private tabs are added.
 		/// </summary>
 		private void OnUserStateChange(object sender, UserStateEventArgs e)
 		{
+			if (tabs.InvokeRequired)
+			{
+				tabs.Invoke(new UserStateEventHandler(OnUserStateChange), new object[] { sender, e });
+				return;
+			}
 			if (e.State == UserState.OffLine)
 			{
 				foreach (PrivateTab pt in privatemes)

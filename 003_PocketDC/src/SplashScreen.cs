@@ -86,7 +86,12 @@ namespace PocketDC
 
 		protected override void Dispose(bool disposing)
 		{
-			
+			// The picture and the Graphics from Load are released with the form.
+			if (disposing)
+			{
+				if (g != null) g.Dispose();
+				bmpSplash.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
