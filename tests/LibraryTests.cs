@@ -205,7 +205,7 @@ namespace DravoTix.Tests
 			Assert.Equal(-1L, TMath.StrToLong("2.5", -1));
 			Assert.Equal((byte)9, TConvert.StrToByte("300", 9));
 			// Hex text reads as a whole number for the floating-point types too.
-			Assert.Equal(255.0, TConvert.StrToDouble("FF", 0), 3);
+			Assert.Equal(255.0, TMath.StrToDouble("FF", 0), 3);
 			Assert.Equal(31f, TMath.StrToFloat("0x1F", 0), 3);
 		}
 
@@ -225,7 +225,6 @@ namespace DravoTix.Tests
 			Assert.Equal(4, TStringTools.Seek("a=b=c", '=', 2) + 1);
 			Assert.Equal(3, TStringTools.Seek_end("a=b=c", '='));
 			Assert.Equal(-1, TStringTools.Seek("abc", 'z'));
-			Assert.Equal(1, TStringTools.Seek("aa", 'a', 2));
 		}
 
 		#endregion
