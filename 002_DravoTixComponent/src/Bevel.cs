@@ -53,7 +53,6 @@ namespace DravoTix.Component
 			{
 				backcol.Dispose();
 				backcol=new SolidBrush(Parent.BackColor);
-				lasttrans=Parent.BackColor;
 				Draw();
 				Invalidate();
 			}

@@ -148,13 +148,8 @@ namespace DravoTix.Component
 						size=value;
 						// Only the height follows the button size; the width stays as it was.
 						ClientSize=new Size(ClientSize.Width,(int)size+8);
-						// The background bitmap is rebuilt at the new client size, so the border
-						// is drawn at the new height.
-						canvas.Dispose();
-						bmp.Dispose();
-						bmp=new Bitmap(ClientSize.Width,ClientSize.Height);
-						canvas=Graphics.FromImage(bmp);
-						Draw();
+						// OnResize rebuilds the background bitmap at the new client size, so the
+						// border is drawn at the new height.
 
 						for(i=0;i<list.Length;i++)
 						{
