@@ -125,8 +125,8 @@ namespace DravoTix
         /// <param name="lpText">Текст сообщения</param>
         public static int MessageBox(string lpText)
         {
-            // With no owner window and style 0 the box has an OK button only.
-            return MessageBox(IntPtr.Zero, lpText, DEF_TITLE, 0);
+            // With no owner window and style MB_OK the box has an OK button only.
+            return MessageBox(IntPtr.Zero, lpText, DEF_TITLE, MB_OK);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace DravoTix
         /// <param name="lpCaption">Заголовок окна с сообщением</param>
         public static int MessageBox(string lpText, string lpCaption)
         {
-            return MessageBox(IntPtr.Zero, lpText, lpCaption, 0);
+            return MessageBox(IntPtr.Zero, lpText, lpCaption, MB_OK);
         }
 
         /// <summary>
@@ -207,26 +207,26 @@ namespace DravoTix
         {
             // The buffer holds the 512 UTF-16 characters announced to the native call.
             const int MAX_TITLE_LEN = 512;
-            Byte[] lpbitmap = new Byte[MAX_TITLE_LEN * 2];
-            int eee = 0;
+            Byte[] buffer = new Byte[MAX_TITLE_LEN * 2];
+            int len = 0;
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
             {
                 try
                 {
-                    eee = GetConsoleTitle_PPC(lpbitmap, MAX_TITLE_LEN);
+                    len = GetConsoleTitle_PPC(buffer, MAX_TITLE_LEN);
                 }
-                catch (Exception ee)
+                catch (Exception e)
                 {
                     // On CE the console function comes from port.dll; if it is absent the error is
                     // reported and the title comes back empty with result 0.
-                    TApplication.ErrorMessage(ee);
+                    TApplication.ErrorMessage(e);
                 }
             }
-            else eee = GetConsoleTitle_PC(lpbitmap, MAX_TITLE_LEN);
-            if (eee < 1) lpConsoleTitle = "";
+            else len = GetConsoleTitle_PC(buffer, MAX_TITLE_LEN);
+            if (len < 1) lpConsoleTitle = "";
             else
-                lpConsoleTitle = System.Text.Encoding.Unicode.GetString(lpbitmap, 0, eee * 2);
-            return eee;
+                lpConsoleTitle = System.Text.Encoding.Unicode.GetString(buffer, 0, len * 2);
+            return len;
         }
 
         public static bool SetConsoleTitle(string lpConsoleTitle)

@@ -248,7 +248,7 @@ namespace DravoTix
 		/// <summary>
 		/// Current throws before the first MoveNext or after Reset, since the index is then -1.
 		/// </summary>
-		public object Current { get { return (RPlugin)this.Plugins[this.cur_index]; } }
+		public object Current { get { return this.Plugins[this.cur_index]; } }
 
 		#endregion
 

@@ -24,14 +24,14 @@ namespace DravoTix
         /// Captured by the static constructor, so Exit aborts the thread that first touched
         /// TApplication, not the thread calling Exit.
         /// </summary>
-        static Thread t_currrent;
+        static Thread t_current;
         static string ap_path;         //TApplication
         static string ap_fullpath;     //TApplication
         static string ap_exename;      //TApplication
 
         static TApplication()
         {
-            t_currrent = Thread.CurrentThread;
+            t_current = Thread.CurrentThread;
             // InitFilePath reads the calling assembly, which here is this library; the methods
             // that call _InitFilePath directly overwrite these fields with the user's own
             // assembly.
@@ -48,7 +48,7 @@ namespace DravoTix
         {
             try
             {
-                ThreadEx.Abort(t_currrent);
+                ThreadEx.Abort(t_current);
             }
             catch (System.Exception ex)
             {

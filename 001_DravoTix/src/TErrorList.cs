@@ -52,7 +52,7 @@ namespace DravoTix
             public string message;
         }
         private static T_Case[] Cases;
-        private string obj = "Unknow";
+        private string classname = "Unknow";
         private static bool _SaveOnExit = true;
         private static bool hasCreate = false;
         private static int curensh = 0;
@@ -356,11 +356,11 @@ namespace DravoTix
         {
             get
             {
-                return obj;
+                return classname;
             }
             set
             {
-                obj = value;
+                classname = value;
             }
         }
         public bool SaveOnExit
@@ -392,7 +392,7 @@ namespace DravoTix
                 list.Add();
                 list.Add();
                 list.Add();
-                list.SaveToFile(obj + ".log", true, append);
+                list.SaveToFile(classname + ".log", true, append);
                 list.Clear();
                 maxerrors = 0;
 

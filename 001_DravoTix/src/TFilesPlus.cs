@@ -29,23 +29,23 @@ namespace DravoTix
 
             switch (Error)
             {
-                case 1501:
+                case er_min + 1:
                     {
                         return "Could not find File Path. " + param;
                     }
-                case 1502:
+                case er_min + 2:
                     {
                         return "Could not find File Name. " + param;
                     }
-                case 1503:
+                case er_min + 3:
                     {
                         return "File isn't exists. " + param;
                     }
-                case 1504:
+                case er_min + 4:
                     {
                         return "Could not create file. \"" + param + "\"";
                     }
-                case 1505:
+                case er_min + 5:
                     {
                         return "Could not view file time. " + param;
                     }

@@ -129,7 +129,7 @@ namespace DravoTix {
             if (!isStream) res = list.LoadFromFile(FFileName);
             else res = list.LoadFromStream(fstr);
             if (res != 0) {
-                err.AddError((int)res, list.GetLastError.message);
+                err.AddError(res, list.GetLastError.message);
                 textnullfile = true;
                 return;
             }
@@ -158,7 +158,7 @@ namespace DravoTix {
                     if (list[i][0] != ';') {
                         // This is a header candidate. If no non-empty name comes out of it, the
                         // line is tried as a key line below.
-                        if (list[i][0] == 91) {
+                        if (list[i][0] == '[') {
                             pos = TStringTools.Seek(list[i], ']');
                             if (pos > 0) {
                                 tstr = TStringTools.Copy(list[i], 1, pos);
@@ -778,7 +778,7 @@ namespace DravoTix {
 /// </summary>
         public void SaveToFile(string filename, bool appath) {
             if (nullfile) return;
-            err.AddError((int)slist.SaveToFile(filename, appath), "(procedure='SaveToFile' - " + slist.GetLastError.param + ")");
+            err.AddError(slist.SaveToFile(filename, appath), "(procedure='SaveToFile' - " + slist.GetLastError.param + ")");
         }
 
 /// <summary>
