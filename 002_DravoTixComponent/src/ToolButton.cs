@@ -32,7 +32,6 @@ namespace DravoTix.Component
 		private ContextMenu menu;
 
 		private Graphics gr;
-		private int sz;
 		private EventArgs e;
 		#endregion
 
@@ -240,24 +239,24 @@ namespace DravoTix.Component
 					// pixels square.
 					Graphics g=Graphics.FromImage(pic);
 					g.Clip=new Region(ClientRectangle);
-					g.Clear(this.backcol.Color);
+					g.Clear(backcol.Color);
 					g.DrawImage(value,ClientRectangle,new Rectangle(0,0,value.Width,value.Height),GraphicsUnit.Pixel);
 					g.Dispose();
 
 					using(TBitmap tbmp=new TBitmap(ImageSize,ImageSize))
 					{
 						tbmp.FromBitmap((Bitmap)pic);
-						Color backcol=Color.Black;
+						Color picback=Color.Black;
 						ColorExm cl;
 						// The top-left pixel is taken as the icon's background; every pixel with
 						// the same RGB is changed to the button colour, whatever its alpha.
-						backcol=tbmp.GetPixel(0,0);
+						picback=tbmp.GetPixel(0,0);
 
 						for(int i=0;i<ImageSize;i++)
 							for(int j=0;j<ImageSize;j++)
 							{
 								cl=(ColorExm)tbmp.GetPixel(i,j);
-								if(cl.R==backcol.R&&cl.G==backcol.G&&cl.B==backcol.B) tbmp.SetPixel(i,j,this.backcol.Color);
+								if(cl.R==picback.R&&cl.G==picback.G&&cl.B==picback.B) tbmp.SetPixel(i,j,backcol.Color);
 							}
 						// The coloured icon is copied out before the grey pass, because the grey
 						// pass writes into the same TBitmap.
