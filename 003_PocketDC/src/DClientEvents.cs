@@ -20,9 +20,7 @@ namespace DravoTix.PocketDC
 		LogIn,
 		Update,
 		OffLine,
-		OnLine = LogIn,
-		JOIN = LogIn,
-		INFO_CHANGED = Update
+		OnLine = LogIn
 	}
 
 	/// <summary>
@@ -31,8 +29,7 @@ namespace DravoTix.PocketDC
 	public enum UserList
 	{
 		Part,
-		Full,
-		Cleared = Part
+		Full
 	}
 
 	public class ConnectionChangeEventArgs : EventArgs

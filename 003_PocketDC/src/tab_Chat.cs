@@ -474,12 +474,12 @@ namespace PocketDC
 		}
 		internal void LoadSettings(TInifile ini)
 		{
-			pusers_columnHeader1.Width=ini.ReadInteger("UserList","columnHeader1.Width",(int)pusers_columnHeader1.Width);
-			pusers_columnHeader2.Width=ini.ReadInteger("UserList","columnHeader2.Width",(int)pusers_columnHeader2.Width);
-			pusers_columnHeader3.Width=ini.ReadInteger("UserList","columnHeader3.Width",(int)pusers_columnHeader3.Width);
-			pusers_columnHeader4.Width=ini.ReadInteger("UserList","columnHeader4.Width",(int)pusers_columnHeader4.Width);
-			pusers_columnHeader5.Width=ini.ReadInteger("UserList","columnHeader5.Width",(int)pusers_columnHeader5.Width);
-			pusers_columnHeader6.Width=ini.ReadInteger("UserList","columnHeader6.Width",(int)pusers_columnHeader6.Width);
+			pusers_columnHeader1.Width=ini.ReadInteger("UserList","columnHeader1.Width",pusers_columnHeader1.Width);
+			pusers_columnHeader2.Width=ini.ReadInteger("UserList","columnHeader2.Width",pusers_columnHeader2.Width);
+			pusers_columnHeader3.Width=ini.ReadInteger("UserList","columnHeader3.Width",pusers_columnHeader3.Width);
+			pusers_columnHeader4.Width=ini.ReadInteger("UserList","columnHeader4.Width",pusers_columnHeader4.Width);
+			pusers_columnHeader5.Width=ini.ReadInteger("UserList","columnHeader5.Width",pusers_columnHeader5.Width);
+			pusers_columnHeader6.Width=ini.ReadInteger("UserList","columnHeader6.Width",pusers_columnHeader6.Width);
 		}
 		private delegate void UserlistChange(UserList List); 
 		private delegate void UserStateChange(ExtendedUserInfo User, UserState State); 

@@ -203,10 +203,10 @@ namespace PocketDC
 		//User state change
 		private void ousc(ExtendedUserInfo User, UserState State)
 		{
-			if(State==UserState.INFO_CHANGED)
+			if(State==UserState.Update)
 			{
 				// ListView rows are addressed by User.Index, so row order must match the client's
-				// user indices; a JOIN appends at the end, and any removal shifts every later row
+				// user indices; a LogIn appends at the end, and any removal shifts every later row
 				// down by one.
 				pusers_list.Items[User.Index].SubItems[1].Text=User.Share;
 				pusers_list.Items[User.Index].SubItems[2].Text=User.Description;
@@ -214,7 +214,7 @@ namespace PocketDC
 				pusers_list.Items[User.Index].SubItems[4].Text=User.Connection;
 				pusers_list.Items[User.Index].SubItems[5].Text=User.Email;
 			}
-			else if (State==UserState.JOIN)
+			else if (State==UserState.LogIn)
 			{
 				// tmp is one shared array reused for every join; this works because the
 				// ListViewItem constructor is handed the six strings at once, in column order
@@ -229,7 +229,7 @@ namespace PocketDC
 			}
 			else
 			{
-				// Any state other than INFO_CHANGED or JOIN is treated as a leave and removes the
+				// Any state other than Update or LogIn is treated as a leave and removes the
 				// row at User.Index.
 				pusers_list.Items.RemoveAt(User.Index);
 			}
@@ -278,19 +278,19 @@ namespace PocketDC
 			// BeginUpdate and EndUpdate keep the list from redrawing once per added row while a
 			// whole user list loads.
 			pusers_list.BeginUpdate();
-			if(List==UserList.Cleared)
+			if(List==UserList.Part)
 			{
 				pusers_list.Items.Clear();
 			}
 			else
 			{
 				// The rows are added after the existing ones without clearing first, so a reload
-				// that does not follow a Cleared event would give duplicate rows.
+				// that does not follow a Part event would give duplicate rows.
 				ExtendedUserInfo[] tmp=(ExtendedUserInfo[])form.client.UsersList.ToArray(typeof(ExtendedUserInfo));
 				foreach(ExtendedUserInfo user in tmp)
 				{
 					// A full reload adds only the nick and leaves the other five columns empty, so
-					// each row keeps six subitems and later INFO_CHANGED updates can write
+					// each row keeps six subitems and later Update changes can write
 					// SubItems[1..5].
 					pusers_list.Items.Add(new ListViewItem(new string[] {user.Nick,"","","","",""}));
 				}
