@@ -16,7 +16,7 @@ namespace DravoTix.Tests
 			return (Bitmap)Helpers.Field(b, name);
 		}
 
-		#region C1 ToolButton
+		#region ToolButton
 
 		[Fact]
 		public void ToolButton_SizesItsFacesByTheSizeType()
@@ -89,7 +89,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region C2 ToolPanel
+		#region ToolPanel
 
 		[Fact]
 		public void ToolPanel_LaysButtonsOutInARowAndHandsThemPictures()
@@ -125,7 +125,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region C3 Bevel
+		#region Bevel
 
 		[Fact]
 		public void Bevel_DrawsItsCaptionOnTheTopEdge()

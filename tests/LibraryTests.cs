@@ -17,7 +17,7 @@ namespace DravoTix.Tests
 
 	public class LibraryTests
 	{
-		#region L1 TInifile
+		#region TInifile
 
 		[Fact]
 		public void IniFile_WritesReadsTypedValuesAndSaves()
@@ -109,11 +109,13 @@ namespace DravoTix.Tests
 			ini.WriteString("S", "b", "2");
 			Assert.Equal("1", ini.ReadString("S", "a", ""));
 			Assert.Equal("2", ini.ReadString("S", "b", ""));
+			// Saved here, not later from the finalizer thread, which shares the file tracker.
+			ini.Destroy();
 		}
 
 		#endregion
 
-		#region L2 TStringList
+		#region TStringList
 
 		[Fact]
 		public void StringList_AddsInsertsDeletesFindsAndSaves()
@@ -185,7 +187,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L3 TConvert, TMath
+		#region TConvert, TMath
 
 		[Fact]
 		public void Convert_ParsesDecimalThenHexAndFallsBackToTheDefault()
@@ -211,7 +213,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L4 TStringTools
+		#region TStringTools
 
 		[Fact]
 		public void StringTools_TrimCopyAndSeek()
@@ -229,7 +231,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L5 TLang
+		#region TLang
 
 		[Fact]
 		public void Lang_TurnsLatinTypingIntoCyrillic()
@@ -241,7 +243,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L6 TLanguage
+		#region TLanguage
 
 		[Fact]
 		public void Language_ReadsNumberedStringsFromAPack()
@@ -260,7 +262,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L7 TErrorList
+		#region TErrorList
 
 		[Fact]
 		public void ErrorList_TurnsCodesIntoMessagesAndBreaks()
@@ -301,7 +303,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L8 Log
+		#region Log
 
 		[Fact]
 		public void Log_PrintsToConsoleFileAndListeners()
@@ -337,7 +339,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L9 PluginsManager
+		#region PluginsManager
 
 		[Fact]
 		public void Plugins_LoadsDerivedClassesEnabledFromTheSecondLoad()
@@ -364,7 +366,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L10 ResourceManager
+		#region ResourceManager
 
 		[Fact]
 		public void Resources_ReadsTextPicturesAndSavesFiles()
@@ -383,7 +385,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L11 TFilesPlus
+		#region TFilesPlus
 
 		[Fact]
 		public void FilesPlus_TracksChangesCreatesAndRenames()

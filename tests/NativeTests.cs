@@ -8,11 +8,11 @@ using Xunit;
 namespace DravoTix.Tests
 {
 	/// <summary>
-	/// L12 and L13 through the Windows API stand-in of stubs/win32.
+	/// TApplication, TConplus and NativeMethods through the Windows API stand-in of stubs/win32.
 	/// </summary>
 	public class NativeTests
 	{
-		#region L12 TApplication, TConplus
+		#region TApplication, TConplus
 
 		[Fact]
 		public void Application_ShowMessageTextReachesTheBox()
@@ -65,7 +65,7 @@ namespace DravoTix.Tests
 
 		#endregion
 
-		#region L13 NativeMethods
+		#region NativeMethods
 
 		[Fact]
 		public void Native_ConsoleTitleBeepAndKeyboard()

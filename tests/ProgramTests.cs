@@ -12,7 +12,7 @@ using Xunit;
 namespace DravoTix.Tests
 {
 	/// <summary>
-	/// The jobs of PocketDC, through the PDCForm that Main builds, against the stand-in hub.
+	/// PocketDC's pages and commands, through the PDCForm that Main builds, against the stand-in hub.
 	/// </summary>
 	public class ProgramTests : IDisposable
 	{
@@ -109,7 +109,7 @@ namespace DravoTix.Tests
 		#endregion
 
 		[Fact]
-		public void P1_StartWritesTheGuidOnceAndRefusesASecondCopy()
+		public void Start_WritesTheGuidOnceAndRefusesASecondCopy()
 		{
 			string exe = new Uri(typeof(PDCForm).Assembly.CodeBase).LocalPath;
 			string ini = Path.GetDirectoryName(exe) + "/config.ini";
@@ -143,7 +143,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P1_P13_WindowHasItsTitleAndToolbar()
+		public void Window_HasItsTitleAndToolbar()
 		{
 			SplashScreen.Start();
 			Open();
@@ -161,7 +161,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P2_QuickConnectConnectsAndCancelOnlyCloses()
+		public void QuickConnect_ConnectsAndCancelOnlyCloses()
 		{
 			Open();
 			Press("toolButton2");
@@ -182,7 +182,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P3_HubChatSaysRecallsSavesFavouritesAndCloses()
+		public void HubChat_SaysRecallsSavesFavouritesAndCloses()
 		{
 			Open();
 			form.set.MainSettings.isShowComeBacks = true;
@@ -218,7 +218,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P4_UserListFollowsUsersAndKeepsColumnWidths()
+		public void UserList_FollowsUsersAndKeepsColumnWidths()
 		{
 			Open();
 			ConnectAs("alice");
@@ -245,7 +245,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P5_UserMenuActsOnTheChosenUser()
+		public void UserMenu_ActsOnTheChosenUser()
 		{
 			Open();
 			ConnectAs("alice");
@@ -275,7 +275,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P6_PrivateMessagesOpenReuseAndFollowTheUser()
+		public void PrivateMessages_OpenReuseAndFollowTheUser()
 		{
 			Open();
 			ConnectAs("alice");
@@ -309,7 +309,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P7_ReconnectUsesTheLastHubOrTheLastQuickConnect()
+		public void Reconnect_UsesTheLastHubOrTheLastQuickConnect()
 		{
 			using (TInifile ini = new TInifile(PDCForm.ini_filename)) ini.WriteString("Settings", "LastQuickHub", Address);
 			Open();
@@ -323,7 +323,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P8_FavouriteHubsAreAddedConnectedRemovedAndKept()
+		public void FavouriteHubs_AreAddedConnectedRemovedAndKept()
 		{
 			Open();
 			Press("toolButton4");
@@ -359,7 +359,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P9_SettingsReachTheNextLoginAndCancelWritesNothing()
+		public void Settings_ReachTheNextLoginAndCancelWritesNothing()
 		{
 			Open();
 			Press("toolButton8");
@@ -392,7 +392,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P10_AboutShowsAuthorAndCopyright()
+		public void About_ShowsAuthorAndCopyright()
 		{
 			Open();
 			string shown = Helpers.NativeStdout(delegate { Press("toolButton9"); });
@@ -401,10 +401,11 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P11_ChangeLogOpensWithTheDesktopOpener()
+		public void ChangeLog_OpensWithTheDesktopOpener()
 		{
 			string opener = Helpers.TempDir();
-			File.WriteAllText(opener + "xdg-open", "#!/bin/sh\necho \"$1\" > \"" + opener + "opened\"\n");
+			// The answer is written whole before it appears under its name.
+			File.WriteAllText(opener + "xdg-open", "#!/bin/sh\necho \"$1\" > \"" + opener + "part\" && mv \"" + opener + "part\" \"" + opener + "opened\"\n");
 			Process.Start("chmod", "+x \"" + opener + "xdg-open\"").WaitForExit();
 			string path = Environment.GetEnvironmentVariable("PATH");
 			Environment.SetEnvironmentVariable("PATH", opener + ":" + path);
@@ -427,7 +428,7 @@ namespace DravoTix.Tests
 		}
 
 		[Fact]
-		public void P12_ExitClosesAndSavesSettings()
+		public void Exit_ClosesAndSavesSettings()
 		{
 			Open();
 			form.tab_favhubs.Add("Kept", Address, "n", "p", "d", "");
